@@ -88,6 +88,7 @@ public static class Program
             string text = g.GetComponent<Text>()?.text ?? g.GetComponent<InputField>()?.text;
             if (!string.IsNullOrEmpty(text)) Console.WriteLine("  " + g.name + ": " + text.Replace("\n", " | "));
             if (g.GetComponent<RawImage>()?.texture) Console.WriteLine("  " + g.name + ": [" + g.GetComponent<RawImage>().texture.name + "]");
+            if (g.GetComponent<ButtonPositionSetting>()) Console.WriteLine("  " + g.name + ": at " + ((RectTransform)g.transform).anchoredPosition);
             Vector3 s = g.transform.localScale;
             if (g.transform is RectTransform && (s.x != 1 || s.y != 1)) Console.WriteLine("  " + g.name + ": scale " + new Vector2(s.x, s.y));
         }

@@ -44,6 +44,16 @@ public abstract class GameTest
         Host.Run(seconds);
     }
 
+    /// <summary>Actions as the example takes them, each followed by one frame.</summary>
+    protected static void Act(params string[] actions)
+    {
+        foreach (string action in actions)
+        {
+            Program.Act(action);
+            Host.Frame(1 / 60f);
+        }
+    }
+
     protected static T Find<T>() where T : Component
     {
         return Host.objects.Where(g => g.activeInHierarchy).Select(g => g.GetComponent<T>()).First(c => c);

@@ -83,6 +83,7 @@ public static class Program
         Console.WriteLine("== after " + after + ": level " + Host.level);
         Console.WriteLine("panels: " + string.Join(", ", Host.objects.Where(g => g.activeInHierarchy && g.transform is RectTransform
             && (g.transform.parent == null || g.transform.parent.GetComponent<MainMenu>())).Select(g => g.name)));
+        Console.WriteLine("players: " + string.Join(", ", Host.objects.Where(g => g.activeInHierarchy && g.GetComponent<PlayerController>()).Select(g => g.name + " " + g.tag)));
         foreach (GameObject g in Host.objects.Where(g => g.activeInHierarchy))
         {
             string text = g.GetComponent<Text>()?.text ?? g.GetComponent<InputField>()?.text;

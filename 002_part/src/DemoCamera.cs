@@ -88,10 +88,6 @@ public class DemoCamera : MonoBehaviour
                 Vector3 start = camera.WorldToScreenPoint(verts[i][0]);
                 Vector3 end = camera.WorldToScreenPoint(verts[i][1]);
                 Color color = new Color(verts[i][2].x, verts[i][2].y, verts[i][2].z);
-                // Removing while indexing forward skips the next entry, so each frame draws only
-                // about half of the queued lines; lines that are skipped stay queued for later
-                // frames.
-                verts.RemoveAt(i);
                 lineMaterial.SetPass(0);
                 GL.PushMatrix();
                 GL.LoadOrtho();
@@ -103,6 +99,8 @@ public class DemoCamera : MonoBehaviour
                 GL.End();
                 GL.PopMatrix();
             }
+            // Every queued line is drawn once in this frame, and the queue is left empty.
+            verts.Clear();
         }   
     }
 }

@@ -47,7 +47,7 @@ namespace UnityEngine
     {
         public string tag = "Untagged";
         public int layer;
-        private bool activeSelf = true;
+        private bool isActive = true;
         [NonSerialized] internal bool kept, asset;
         internal List<Component> components = new List<Component>();
         internal Transform tf;
@@ -63,16 +63,17 @@ namespace UnityEngine
 
         public bool activeInHierarchy
         {
-            get { return activeSelf && (tf.parent == null || tf.parent.gameObject.activeInHierarchy); }
+            get { return isActive && (tf.parent == null || tf.parent.gameObject.activeInHierarchy); }
         }
 
+        public bool activeSelf { get { return isActive; } }
         public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
 
         public void SetActive(bool value)
         {
-            if (activeSelf == value) return;
+            if (isActive == value) return;
             List<GameObject> wasActive = Host.Subtree(this).Where(g => g.activeInHierarchy).ToList();
-            activeSelf = value;
+            isActive = value;
             if (value) Host.Wake(Host.Subtree(this));
             else foreach (GameObject g in wasActive) Host.StopRoutines(g);
         }

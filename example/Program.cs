@@ -93,6 +93,8 @@ public static class Program
             Vector3 s = g.transform.localScale;
             if (g.transform is RectTransform && (s.x != 1 || s.y != 1)) Console.WriteLine("  " + g.name + ": scale " + new Vector2(s.x, s.y));
         }
+        RoomInfo room = PhotonNetwork.room;
+        if (PhotonNetwork.connected) Console.WriteLine("photon: " + PhotonNetwork.region + (room == null ? " lobby" : " room " + room.name + " " + room.playerCount + "/" + room.maxPlayers) + ", player " + PhotonNetwork.playerName);
         Host.gui.ForEach(line => Console.WriteLine("  gui " + line));
         Debug.log.ForEach(line => Console.WriteLine("  log " + line));
         Debug.log.Clear();

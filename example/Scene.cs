@@ -69,6 +69,7 @@ public static class Scene
         hud.gameObject.SetActive(false);
         JoyStick joy = Ui<Canvas>("Joystick", root.transform).gameObject.AddComponent<JoyStick>();
         joy.gameObject.SetActive(false);
+        Fill(joy, name => joy.transform);
         menu.mainMenuGo = panel.gameObject;
         menu.hudGo = hud.gameObject;
         menu.joystickGo = joy.gameObject;

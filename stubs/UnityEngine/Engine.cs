@@ -538,7 +538,7 @@ namespace UnityEngine
                 {
                     foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (!f.IsNotSerialized) f.SetValue(pair.Value, Copy(f.GetValue(pair.Key), map));
+                        if ((f.Attributes & FieldAttributes.NotSerialized) == 0) f.SetValue(pair.Value, Copy(f.GetValue(pair.Key), map));
                     }
                 }
             }

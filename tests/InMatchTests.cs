@@ -299,6 +299,24 @@ public class InMatchTests : GameTest
         Assert.True(remote.fx.gameObject.activeSelf);
     }
 
+    [Fact]
+    public void GrenadeMarkerHidesOutOfRangeAndGoesAfterItsTime()
+    {
+        Boot();
+        Setting.isDemo = false;
+        Grenade far = Grenade(true, Camera.main.transform.position + Camera.main.transform.forward * 25);
+        Host.Frame(1 / 60f);
+        GameObject marker = (GameObject)typeof(Grenade).GetField("markerGo", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(far);
+        Host.Run(1);
+        Assert.False(marker.activeSelf);
+        far.transform.position = Camera.main.transform.position + Camera.main.transform.forward * 5;
+        Host.Frame(1 / 60f);
+        Assert.True(marker.activeSelf);
+        Host.Run(2.1f);
+        Assert.False(marker);
+        Assert.True(far);
+    }
+
     private static Grenade Grenade(bool isThrower, Vector3 position)
     {
         GameObject go = new GameObject("Grenade");

@@ -34,9 +34,9 @@ public static class Program
         switch (p[0])
         {
             case "type":
-                Component field = Shown(p[1]).GetComponent<Text>() ?? (Component)Shown(p[1]).GetComponent<InputField>();
-                if (field is Text text) text.text = p[2];
-                else ((InputField)field).text = p[2];
+                GameObject field = Shown(p[1]);
+                if (field.GetComponent<Text>()) field.GetComponent<Text>().text = p[2];
+                else field.GetComponent<InputField>().text = p[2];
                 break;
             case "gui":
                 Host.Tap(action.Substring(4));

@@ -14,7 +14,7 @@ public static class Scene
     /// <summary>Demo maps' lightmaps, map by map; each map's group starts with a name ending in "0".</summary>
     public static readonly string[] Lightmaps = { "DemoA_0", "DemoA_1", "DemoB_0", "DemoB_1", "DemoB_2" };
 
-    private static GameObject player, alyNet, blood, plot, flash, editor;
+    private static GameObject player, blood, plot, flash, editor;
 
     /// <summary>Makes the prefabs and loads the menu scene, level 0.</summary>
     public static void Boot()
@@ -24,23 +24,18 @@ public static class Scene
 
     private static void MakePrefabs()
     {
-        player = Prefab(Body("Player"));
-        alyNet = Prefab(Body("ALY_1"), "ALY_1");
+        player = Host.Prefab(Body("Player"));
+        Host.Prefab(Body("ALY_1"), "ALY_1");
         blood = new GameObject("BloodFx");
         blood.AddComponent<FalseTimer>();
-        Prefab(blood);
-        plot = Prefab(Ui<RawImage>("Plot", null).gameObject);
-        flash = Prefab(new GameObject("MuzzleFlash"));
+        Host.Prefab(blood);
+        plot = Host.Prefab(Ui<RawImage>("Plot", null).gameObject);
+        flash = Host.Prefab(new GameObject("MuzzleFlash"));
         editor = Ui<RectTransform>("ButtonLayoutEditor", null).gameObject;
         ButtonPositionSettingCloser closer = editor.AddComponent<ButtonPositionSettingCloser>();
         closer.btns = new[] { "FireButton", "AimButton", "ReloadButton", "GrenadeButton" }
             .Select(n => Ui<RectTransform>(n, editor.transform).gameObject.AddComponent<ButtonPositionSetting>()).ToArray();
-        Prefab(editor);
-    }
-
-    private static GameObject Prefab(GameObject go, string resourceName = null)
-    {
-        return Host.Prefab(go, resourceName);
+        Host.Prefab(editor);
     }
 
     private static GameObject Body(string name)

@@ -31,6 +31,10 @@ public class MarkerManager : MonoBehaviour
 
     private void LateUpdate()
     {
+        if (markers.Count == 0)
+        {
+            return;
+        }
         Camera cam = Camera.main;
         for (int i = markers.Count - 1; i >= 0; i--)
         {

@@ -55,6 +55,7 @@ public static class Scene
         if (level != 0)
         {
             Box("Ground", null, new Vector3(0, -0.5f, 0), new Vector3(200, 1, 200), 0);
+            MainCamera();
             return;
         }
         GameObject root = new GameObject("Menu");
@@ -108,10 +109,17 @@ public static class Scene
 
         Ui<RectTransform>("MarkerManager", root.transform).gameObject.AddComponent<MarkerManager>();
 
+        GameObject cam = MainCamera();
+        Fill(cam.AddComponent<DemoCamera>(), name => cam.transform);
+    }
+
+    /// <summary>The camera that the scripts find as Camera.main, in the menu and on each map.</summary>
+    private static GameObject MainCamera()
+    {
         GameObject cam = new GameObject("Main Camera");
         cam.tag = "MainCamera";
         cam.AddComponent<Camera>();
-        Fill(cam.AddComponent<DemoCamera>(), name => cam.transform);
+        return cam;
     }
 
     public static T Ui<T>(string name, Transform parent) where T : Component

@@ -269,7 +269,8 @@ public class InMatchTests : GameTest
     public void GrenadeMarkerFollowsItAndDetonationRemovesBoth()
     {
         Boot();
-        Setting.isDemo = false;
+        Act("MainMenu.JoinOfflineGame");
+        Host.Run(1.5f);
         PhotonNetwork.connected = true;
         Grenade thrower = Grenade(true, new Vector3(2, 1, 5));
         Grenade remote = Grenade(false, new Vector3(0, 0, 0));
@@ -297,6 +298,7 @@ public class InMatchTests : GameTest
         Host.Frame(1 / 60f);
         Assert.False(remote);
         Assert.True(remote.fx.gameObject.activeSelf);
+        NoExceptions();
     }
 
     [Fact]

@@ -130,10 +130,11 @@ public class MenuTests : GameTest
         Act("Setting.SetSlot:GRENADE", "Setting.SetEquip:1");
         Assert.Equal("90", Text("equipDamage"));
         Assert.Equal("- - -", Text("equipRpm"));
-        Host.Run(1);
         Act("Setting.SetEquip:-1");
         Assert.Equal("Frag", Text("equipName2"));
         Assert.Equal(0, PlayerPrefs.GetInt("equipment2"));
+        Act("Setting.SetSlot:PRIMARY");
+        Assert.Equal("PRIMARY", Text("equipSlot"));
     }
 
     [Fact]

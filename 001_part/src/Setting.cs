@@ -595,6 +595,7 @@ public class Setting : MonoBehaviour {
 			if (rank >= equipmentRank1[equipment[1]]) PlayerPrefs.SetInt("equipment1", equipment[1]);
 			equipIconButton1.texture = equipmentIcon1[equipment[1]];
 		} else if (equipSlot.text.ToString() == "GRENADE") {
+			i = 0;
 			equipment[2] = Mathf.Clamp(equipment[2] + newEquip, 0, equipmentName2.Length - 1);
 			equipIcon0.gameObject.SetActive(false);
 			equipIcon1.gameObject.SetActive(false);

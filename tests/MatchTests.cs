@@ -41,6 +41,12 @@ public class MatchTests : GameTest
         Transform cam = Camera.main.transform;
         Assert.True(Vector3.Distance(new Vector3(0.5f, 1.6f, -1), cam.position) < 0.05f);
         Assert.True(Setting.isFaded && Setting.fadeTex.color.a == 0);
+        Bots("A").Skip(1).ToList().ForEach(g => g.tag = "Untagged");
+        DemoCamera lone = new GameObject("LoneCamera").AddComponent<DemoCamera>();
+        lone.txtMexh = Camera.main.GetComponent<DemoCamera>().txtMexh;
+        Host.Run(1);
+        Transform bot = Bots("A")[0].transform;
+        Assert.True(Vector3.Distance(bot.position + Vector3.up * 1.6f - bot.forward + bot.right * 0.5f, lone.transform.position) < 0.05f);
         NoExceptions();
     }
 

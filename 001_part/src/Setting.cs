@@ -500,6 +500,7 @@ public class Setting : MonoBehaviour {
 			plots = new GameObject[33];
 			for (i = 0; i < plots.Length; i++) plots[i] = (GameObject)Instantiate(plot);
 		}
+		StopAllCoroutines();
 		for (i = 0; i < plots.Length; i++) plots[i].SetActive(false);
 		float ramdomValue = 0;
 		float recoilCam = 0;

@@ -26,12 +26,11 @@ public class DemoCamera : MonoBehaviour
         while (!target)
         {
             yield return 0;
-            // Index 1 is read, so the loop keeps waiting until at least two objects carry the tag,
-            // even though the check only needs one.
+            // The second object carrying the tag is followed, or the only one when there is one.
             GameObject[] targetGos = GameObject.FindGameObjectsWithTag("A");
             if (targetGos.Length > 0)
             {
-                target = targetGos[1].GetComponent<Transform>();
+                target = targetGos[Mathf.Clamp(1, 0, targetGos.Length - 1)].GetComponent<Transform>();
             }
         }
         tf = transform;

@@ -316,6 +316,7 @@ public class EquipmentScript : MonoBehaviour
     {
         amo = defAmo;
         magAndCamber = defMagAndCamber;
+        isReleaseSlide = true;
 
         Setting.UpdateAmoText(magAndCamber, defMagAndCamber, amo);
 

@@ -14,6 +14,8 @@ public class Grenade : MonoBehaviour
 
     private void Start()
     {
+        toPos = tf.position;
+        toRot = tf.rotation;
         if (Setting.isDemo)
             return;
 

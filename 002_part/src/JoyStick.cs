@@ -13,10 +13,10 @@ public class JoyStick : MonoBehaviour
     public static Vector2 deltaPos;
 
     /// <summary>
-    /// The width is read once, when the component is created, so later changes to the resolution do
-    /// not move the left-third touch zone.
+    /// The width is read once, at Start, so later changes to the resolution do not move the
+    /// left-third touch zone.
     /// </summary>
-    private int w = Screen.width;
+    private int w;
 
     private int moveFingerId = -1;
 
@@ -26,6 +26,7 @@ public class JoyStick : MonoBehaviour
     {
         canvas = GetComponent<Canvas>();
         canvasRt = GetComponent<RectTransform>();
+        w = Screen.width;
         // stickRange is turned from a fraction into pixels: 0.15 on a 1000 px wide screen gives
         // 150 px of stick travel.
         stickRange *= Screen.width;

@@ -25,9 +25,9 @@ public class KillCam : MonoBehaviour
     private void Update()
     {
         agent.SetDestination(myTarget.position);
-        // The catch-up speed is set from the first distance reading; a zero result means it is
-        // taken again on the next frame.
-        if (maxSpeed == 0)
+        // The catch-up speed is set from the first known distance reading; a zero or unknown
+        // (infinite) result means it is taken again on the next frame.
+        if (maxSpeed == 0 && !float.IsInfinity(agent.remainingDistance))
         {
             maxSpeed = agent.remainingDistance;
         }

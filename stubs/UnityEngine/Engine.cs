@@ -100,7 +100,10 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
-            Component c = (Component)Activator.CreateInstance(type, true);
+            Host.constructing = true;
+            Component c;
+            try { c = (Component)Activator.CreateInstance(type, true); }
+            finally { Host.constructing = false; }
             c.go = this;
             if (c is Transform t)
             {
@@ -193,6 +196,11 @@ namespace UnityEngine
             Host.Advance(this, r);
         }
 
+        public void StopAllCoroutines()
+        {
+            routines?.Clear();
+        }
+
         public static void print(object message)
         {
             Debug.Log(message);
@@ -275,6 +283,8 @@ namespace UnityEngine
             public float time;
         }
 
+        /// <summary>Set while a component's constructor and field initializers run.</summary>
+        internal static bool constructing;
         public static List<GameObject> objects = new List<GameObject>();
         public static Dictionary<string, GameObject> resources = new Dictionary<string, GameObject>();
         public static Action<int> buildLevel;

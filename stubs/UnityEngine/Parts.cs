@@ -19,7 +19,18 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width = 1280;
+        private static int screenWidth = 1280;
+
+        /// <summary>As in Unity, it may not be read from a component's constructor or field initializer.</summary>
+        public static int width
+        {
+            get
+            {
+                if (Host.constructing) throw new InvalidOperationException("get_width is not allowed to be called from a MonoBehaviour constructor (or instance field initializer), call it in Awake or Start instead.");
+                return screenWidth;
+            }
+            set { screenWidth = value; }
+        }
         public static int height = 720;
     }
 
@@ -299,17 +310,23 @@ namespace UnityEngine
         private Vector3 destination;
         private bool hasPath;
 
-        public float remainingDistance { get { return hasPath ? Vector3.Distance(transform.position, destination) : 0; } }
+        /// <summary>A new destination's path is found in the agent's next update.</summary>
+        private bool pathPending;
+
+        /// <summary>Unknown (infinity) while the first path is pending.</summary>
+        public float remainingDistance { get { return hasPath ? Vector3.Distance(transform.position, destination) : pathPending ? float.PositiveInfinity : 0; } }
 
         public bool SetDestination(Vector3 target)
         {
             destination = target;
-            hasPath = true;
+            pathPending = true;
             return true;
         }
 
         private void Update()
         {
+            hasPath |= pathPending;
+            pathPending = false;
             Vector3 to = destination - transform.position;
             velocity = Vector3.zero;
             if (!hasPath || to.magnitude < 1e-4f) return;

@@ -50,35 +50,35 @@ public class EquipmentScript : MonoBehaviour
     private int defMagAndCamber;
     private int defAmo;
 
-    private string name;
+    private string equipmentName;
 
     public bool isReloading;
 
-    private int flush;
+    private int flashFrames;
 
     public PlayerController pc;
 
 
     //-----메서드-----//
 
-    private int equipId = -1;
+    private int slotId = -1;
 
     private float dt, step;
     private bool isReleaseSlide = true;
 
 
     /// <summary>
-    /// The per-weapon setup runs only the first time, while equipId is -1; later calls change
+    /// The per-weapon setup runs only the first time, while slotId is -1; later calls change
     /// equipmentId but keep the first ammo counts, name and animation speeds, and only replay the
     /// draw animation and update the text.
     /// </summary>
-    public void Initialize(int newEquipId, int newEquipmentId)
+    public void Initialize(int newSlotId, int newEquipmentId)
     {
         equipmentId = newEquipmentId;
 
-        if (equipId == -1)
+        if (slotId == -1)
         {
-            equipId = newEquipId;
+            slotId = newSlotId;
             anm = animation;
             aud = audio;
 
@@ -91,18 +91,18 @@ public class EquipmentScript : MonoBehaviour
                 anm["fire"].speed = anmSpeed;
             }
 
-            if (equipId == 0)
+            if (slotId == 0)
             {
                 // The + 1 counts the round in the chamber, so a 30-round magazine gives 31.
                 defMagAndCamber = magAndCamber = Setting.equipmentMagSize0[equipmentId] + 1;
                 defAmo = amo = Setting.equipmentAmoSize0[equipmentId];
-                name = Setting.equipmentName0[equipmentId];
+                equipmentName = Setting.equipmentName0[equipmentId];
             }
-            else if (equipId == 1)
+            else if (slotId == 1)
             {
                 defMagAndCamber = magAndCamber = Setting.equipmentMagSize1[equipmentId] + 1;
                 defAmo = amo = Setting.equipmentAmoSize1[equipmentId];
-                name = Setting.equipmentName1[equipmentId];
+                equipmentName = Setting.equipmentName1[equipmentId];
             }
 
 
@@ -117,7 +117,7 @@ public class EquipmentScript : MonoBehaviour
         anm.Play("draw");
 
         Setting.UpdateAmoText(magAndCamber, defMagAndCamber, amo);
-        Setting.UpdateEquipmentNameText(name);
+        Setting.UpdateEquipmentNameText(equipmentName);
 
 
     }
@@ -134,12 +134,12 @@ public class EquipmentScript : MonoBehaviour
             // about 0.03 s; at 0.01 s that is 3 frames.
             if (dt < 0.03f)
             {
-                flush = Mathf.RoundToInt(0.03f / dt);
-                print(flush);
+                flashFrames = Mathf.RoundToInt(0.03f / dt);
+                print(flashFrames);
             }
             else
             {
-                flush = 1;
+                flashFrames = 1;
             }
 
             if (isPlayFireAnm)
@@ -170,9 +170,9 @@ public class EquipmentScript : MonoBehaviour
 
     private void Update()
     {
-        if (flush != 0)
+        if (flashFrames != 0)
         {
-            flush--;
+            flashFrames--;
             Setting.mzlFls.active = true;
         }
         else
@@ -251,7 +251,7 @@ public class EquipmentScript : MonoBehaviour
 
         if (!isTactical)
         {
-            float defaultPithch = aud.pitch;
+            float defaultPitch = aud.pitch;
             // Pitch is forced to 1 for every cocking clip except the one named "cock", then
             // restored after the clip finishes.
             if (cockingSound.name != "cock")
@@ -260,7 +260,7 @@ public class EquipmentScript : MonoBehaviour
             }
             aud.PlayOneShot(cockingSound, 0.7f);
             yield return new WaitForSeconds(cockingSound.length);
-            aud.pitch = defaultPithch;
+            aud.pitch = defaultPitch;
         }
     }
 

@@ -677,18 +677,18 @@ public class MainMenu : MonoBehaviour
                 {
                     // lastMaxDist is updated only for debug bot 3, and only while debug is shown.
                     lastMaxDist = maxDist;
-                    PlayerController botCsript = allies[i].GetComponent<PlayerController>();
+                    PlayerController botScript = allies[i].GetComponent<PlayerController>();
                     debugText.GetComponent<UnityEngine.UI.Text>().text =
-                    "hp:" + botCsript.hp + "\n" +
+                    "hp:" + botScript.hp + "\n" +
                     "skill:" + "8" + "\n" +
-                    "weapon:" + Setting.equipmentName0[botCsript.botWep] + "\n" +
-                    "  damage:" + Setting.equipmentDamage0[botCsript.botWep] + "\n" +
-                    "  hipAccuracy:" + (10 - Setting.equipmentMinHipAccuracy0[botCsript.botWep]) + "\n" +
-                    "  accuracy:" + (10 - Setting.equipmentMinAccuracy0[botCsript.botWep]) + "\n" +
-                    "  spread:" + Setting.equipmentPerAccuracy0[botCsript.botWep] + "\n" +
-                    "  recoil:" + Setting.equipmentRecCam0[botCsript.botWep] + "\n" +
-                    "  rate:" + Mathf.CeilToInt(60f / Setting.equipmentFireRate0[botCsript.botWep]) + "\n" +
-                    "  magazine:" + botCsript.botMag + "/" + Setting.equipmentMagSize0[botCsript.botWep] + "\n";
+                    "weapon:" + Setting.equipmentName0[botScript.botWep] + "\n" +
+                    "  damage:" + Setting.equipmentDamage0[botScript.botWep] + "\n" +
+                    "  hipAccuracy:" + (10 - Setting.equipmentMinHipAccuracy0[botScript.botWep]) + "\n" +
+                    "  accuracy:" + (10 - Setting.equipmentMinAccuracy0[botScript.botWep]) + "\n" +
+                    "  spread:" + Setting.equipmentPerAccuracy0[botScript.botWep] + "\n" +
+                    "  recoil:" + Setting.equipmentRecCam0[botScript.botWep] + "\n" +
+                    "  rate:" + Mathf.CeilToInt(60f / Setting.equipmentFireRate0[botScript.botWep]) + "\n" +
+                    "  magazine:" + botScript.botMag + "/" + Setting.equipmentMagSize0[botScript.botWep] + "\n";
                 }
 
                 // demo debug

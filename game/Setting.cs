@@ -467,18 +467,18 @@ public class Setting : MonoBehaviour {
 		// currentStatus chooses whether the online or offline stat keys are shown. Passing true
 		// flips it.
 		if (swap) currentStatus = !currentStatus;
-		string webplayerStr = "offline";
-		if (currentStatus) webplayerStr = "online";
-		float kills = PlayerPrefs.GetInt("kills_" + webplayerStr);
+		string statusStr = "offline";
+		if (currentStatus) statusStr = "online";
+		float kills = PlayerPrefs.GetInt("kills_" + statusStr);
 		killsText.text = kills.ToString();
 		// Ratio rounded up to two decimals, with zero deaths counted as one. For example, 7 kills
 		// and 3 deaths give ceil(233.3)/100 = 2.34.
-		kdrText.text = (Mathf.CeilToInt(kills / Mathf.Clamp((float)PlayerPrefs.GetInt("deaths_" + webplayerStr), 1, float.PositiveInfinity) * 100) * 0.01f).ToString();
-		float wins = PlayerPrefs.GetInt("wins_" + webplayerStr);
+		kdrText.text = (Mathf.CeilToInt(kills / Mathf.Clamp((float)PlayerPrefs.GetInt("deaths_" + statusStr), 1, float.PositiveInfinity) * 100) * 0.01f).ToString();
+		float wins = PlayerPrefs.GetInt("wins_" + statusStr);
 		winsText.text = wins.ToString();
 		// Same rounding as the kill ratio, with zero losses counted as one.
-		wlrText.text = (Mathf.CeilToInt(wins / Mathf.Clamp((float)PlayerPrefs.GetInt("loses_" + webplayerStr), 1, float.PositiveInfinity) * 100) * 0.01f).ToString();
-		killstreakText.text = PlayerPrefs.GetInt("highestKillstreak_" + webplayerStr).ToString();
+		wlrText.text = (Mathf.CeilToInt(wins / Mathf.Clamp((float)PlayerPrefs.GetInt("loses_" + statusStr), 1, float.PositiveInfinity) * 100) * 0.01f).ToString();
+		killstreakText.text = PlayerPrefs.GetInt("highestKillstreak_" + statusStr).ToString();
 		if (currentStatus) currentStatusText.text = "[ONLINE] OFFLINE";
 		else currentStatusText.text = "ONLINE [OFFLINE]";
 	}
@@ -502,7 +502,7 @@ public class Setting : MonoBehaviour {
 		}
 		StopAllCoroutines();
 		for (i = 0; i < plots.Length; i++) plots[i].SetActive(false);
-		float ramdomValue = 0;
+		float randomValue = 0;
 		float recoilCam = 0;
 
 		RawImage plotRaw = null;
@@ -541,16 +541,16 @@ public class Setting : MonoBehaviour {
 				plotRect = (RectTransform)plots[i].GetComponent(typeof(RectTransform));
 				plotRect.SetParent(equipAccuracy);
 				plotRect.localScale = Vector3.one;
-				ramdomValue = equipmentMinAccuracy0[equipment[0]] + equipmentPerAccuracy0[equipment[0]] * 0.3f * i;
+				randomValue = equipmentMinAccuracy0[equipment[0]] + equipmentPerAccuracy0[equipment[0]] * 0.3f * i;
 				// This converts spread units into plot pixels. Each dot is jittered by up to this
 				// many pixels on each axis.
-				ramdomValue *= 28.145493f;
+				randomValue *= 28.145493f;
 				// The first shot adds no climb. Later shots add less the higher the climb already
 				// is, and then recover by fire interval * 15, held within 0..20.
 				if (i != 0) recoilCam += 0.015f / Mathf.Clamp(recoilCam, 1f, 20f) * equipmentRecCam0[equipment[0]];
 				if (i != 0) recoilCam = Mathf.Clamp(recoilCam - equipmentFireRate0[equipment[0]] * 15, 0, 20f);
 				// A full climb of 20 maps to 274.7 pixels up the plot.
-				plotRect.anchoredPosition = new Vector3(Random.Range(-ramdomValue, ramdomValue), (recoilCam * 274.7f / 20) + Random.Range(-ramdomValue, ramdomValue), Random.Range(-ramdomValue, ramdomValue));
+				plotRect.anchoredPosition = new Vector3(Random.Range(-randomValue, randomValue), (recoilCam * 274.7f / 20) + Random.Range(-randomValue, randomValue), Random.Range(-randomValue, randomValue));
 				// Each dot appears 0.03 s after the previous one, so the pattern draws in firing
 				// order.
 				StartCoroutine(ToActive(plots[i], 0.03f * i));
@@ -584,13 +584,13 @@ public class Setting : MonoBehaviour {
 				plotRect = (RectTransform)plots[i].GetComponent(typeof(RectTransform));
 				plotRect.SetParent(equipAccuracy);
 				plotRect.localScale = Vector3.one;
-				ramdomValue = equipmentMinAccuracy1[equipment[1]] + equipmentPerAccuracy1[equipment[1]] * 0.3f * i;
-				ramdomValue *= 28.145493f;
+				randomValue = equipmentMinAccuracy1[equipment[1]] + equipmentPerAccuracy1[equipment[1]] * 0.3f * i;
+				randomValue *= 28.145493f;
 				// The Clamp(i,0,1) factor zeroes the first shot's climb, like the i != 0 test in
 				// the primary branch. Pistol recovery uses factor 50 instead of 15.
 				recoilCam += 0.015f / Mathf.Clamp(recoilCam, 1f, 20f) * equipmentRecCam1[equipment[1]] * Mathf.Clamp(i, 0, 1);
 				if (i != 0) recoilCam = Mathf.Clamp(recoilCam - equipmentFireRate1[equipment[1]] * 50, 0, 20);
-				plotRect.anchoredPosition = new Vector3(Random.Range(-ramdomValue, ramdomValue), (recoilCam * 274.7f / 20) + Random.Range(-ramdomValue, ramdomValue), Random.Range(-ramdomValue, ramdomValue));
+				plotRect.anchoredPosition = new Vector3(Random.Range(-randomValue, randomValue), (recoilCam * 274.7f / 20) + Random.Range(-randomValue, randomValue), Random.Range(-randomValue, randomValue));
 				StartCoroutine(ToActive(plots[i], 0.03f * i));
 			}
 			if (rank >= equipmentRank1[equipment[1]]) PlayerPrefs.SetInt("equipment1", equipment[1]);

@@ -349,14 +349,14 @@ public class Setting : MonoBehaviour {
 		// Each pass counts one more threshold at 100*i*(i+1)/2 (0, 100, 300, 600, ...). The
 		// threshold 0 always passes, so rank rises by at least one. For 250 experience, the passes
 		// at 0 and 100 succeed and 300 stops the loop, so rank goes up by 2.
-		for (i = 0; (100 * (i) * ((i) + 1) / 2) <= PlayerPrefs.GetInt("experience"); i++) {
+		for (i = 0; 100 * i * (i + 1) / 2 <= PlayerPrefs.GetInt("experience"); i++) {
 			rank++;
 		}
 		// maxExp is the width of the current band, and remExp is how far into it the player is.
 		// For 250 experience at rank 2: maxExp = 300 - 100 = 200 and remExp = 200 - (300 - 250) =
 		// 150, shown as "EXP 150/200".
-		int maxExp = 100 * (rank) * ((rank) + 1) / 2 - 100 * ((rank - 1)) * ((rank - 1) + 1) / 2;
-		int remExp = maxExp - (100 * (rank) * ((rank) + 1) / 2 - PlayerPrefs.GetInt("experience"));
+		int maxExp = 100 * rank * (rank + 1) / 2 - 100 * (rank - 1) * rank / 2;
+		int remExp = maxExp - (100 * rank * (rank + 1) / 2 - PlayerPrefs.GetInt("experience"));
 		// The triangular curve reaches 12000 at i = 15. From there every rank costs a flat 1500.
 		// For example, 15500 gives rank 16 + 3500/1500 = 18 with 500/1500 toward the next.
 		if (PlayerPrefs.GetInt("experience") >= 12000) {
@@ -371,7 +371,7 @@ public class Setting : MonoBehaviour {
 		float currentExp = remExp;
 		float perExp = currentExp / maxExp;
 		Vector3 exp = expBar.localScale;
-		expBar.localScale = (exp = new Vector3(perExp, exp.y, exp.z));
+		expBar.localScale = new Vector3(perExp, exp.y, exp.z);
 		
 		Debug.Log("rank = " + rank);
 
@@ -389,7 +389,7 @@ public class Setting : MonoBehaviour {
 		SetEquip(-9);
 		equipSlot.text = "PRIMARY";
 		SetEquip(-9);
-		mzlFls = ((GameObject)Instantiate((Object)mzlFlsPrefab)).transform;
+		mzlFls = ((GameObject)Instantiate(mzlFlsPrefab)).transform;
 		mzlFls.parent = transform;
 		w = Screen.width;
 		h = Screen.height;
@@ -473,11 +473,11 @@ public class Setting : MonoBehaviour {
 		killsText.text = kills.ToString();
 		// Ratio rounded up to two decimals, with zero deaths counted as one. For example, 7 kills
 		// and 3 deaths give ceil(233.3)/100 = 2.34.
-		kdrText.text = (Mathf.CeilToInt(kills / Mathf.Clamp((float)PlayerPrefs.GetInt("deaths_" + statusStr), 1, float.PositiveInfinity) * 100) * 0.01f).ToString();
+		kdrText.text = (Mathf.CeilToInt(kills / Mathf.Clamp(PlayerPrefs.GetInt("deaths_" + statusStr), 1, float.PositiveInfinity) * 100) * 0.01f).ToString();
 		float wins = PlayerPrefs.GetInt("wins_" + statusStr);
 		winsText.text = wins.ToString();
 		// Same rounding as the kill ratio, with zero losses counted as one.
-		wlrText.text = (Mathf.CeilToInt(wins / Mathf.Clamp((float)PlayerPrefs.GetInt("loses_" + statusStr), 1, float.PositiveInfinity) * 100) * 0.01f).ToString();
+		wlrText.text = (Mathf.CeilToInt(wins / Mathf.Clamp(PlayerPrefs.GetInt("loses_" + statusStr), 1, float.PositiveInfinity) * 100) * 0.01f).ToString();
 		killstreakText.text = PlayerPrefs.GetInt("highestKillstreak_" + statusStr).ToString();
 		if (currentStatus) currentStatusText.text = "[ONLINE] OFFLINE";
 		else currentStatusText.text = "ONLINE [OFFLINE]";
@@ -485,7 +485,7 @@ public class Setting : MonoBehaviour {
 
 	public virtual void SetSlot(string newSlot) {
 		if (plottingTimer > 0) return;
-		equipSlot.text = (string)newSlot;
+		equipSlot.text = newSlot;
 	}
 
 	public virtual void SetEquip(int newEquip) {
@@ -508,7 +508,7 @@ public class Setting : MonoBehaviour {
 		RawImage plotRaw = null;
 		RectTransform plotRect = null;
 
-		if (equipSlot.text.ToString() == "PRIMARY") {
+		if (equipSlot.text == "PRIMARY") {
 			// The clamp keeps the index in range at both ends of the list. It also corrects an
 			// out-of-range saved index read from preferences, where a missing key reads as 0.
 			equipment[0] = Mathf.Clamp(equipment[0] + newEquip, 0, equipmentName0.Length - 1);
@@ -521,7 +521,7 @@ public class Setting : MonoBehaviour {
 			equipDamage.text = equipmentDamage0[equipment[0]].ToString();
 			// RPM is 60 divided by seconds per shot. For example, 0.095 gives 632.
 			equipRpm.text = Mathf.RoundToInt(60f / equipmentFireRate0[equipment[0]]).ToString();
-			equipMagazine.text = equipmentMagSize0[equipment[0]] + " + 1".ToString();
+			equipMagazine.text = equipmentMagSize0[equipment[0]] + " + 1";
 			// Accuracy score is (10 - (min + per*0.3*15)) * 10. For the first primary, 0.55 +
 			// 0.3*4.5 = 1.9 gives 81.
 			equipAccuracyText.text = "SCORE : " + Mathf.RoundToInt(((10 - (equipmentMinAccuracy0[equipment[0]] + equipmentPerAccuracy0[equipment[0]] * 0.3f * 15)) * 10)).ToString();
@@ -530,13 +530,11 @@ public class Setting : MonoBehaviour {
 				// Red reaches full at half the magazine. Green is (i+1 - n/2)/n*0.5 times 4,
 				// subtracted from 1. For n = 30 it starts falling after shot 15 and is 0 at shot
 				// 30, so the dots run green, then yellow, then red.
-				var newRed = Mathf.Clamp(2f * ((i + 1f) / (float)equipmentMagSize0[equipment[0]]), 0, 1);
 				Color plotColor = plotRaw.color;
-				plotColor.r = newRed;
+				plotColor.r = Mathf.Clamp(2f * ((i + 1f) / equipmentMagSize0[equipment[0]]), 0, 1);
 				plotRaw.color = plotColor;
-				var newGreen = (1f - 4f * Mathf.Clamp(((i + 1f) - (float)equipmentMagSize0[equipment[0]] * 0.5f) / (float)equipmentMagSize0[equipment[0]] * 0.5f, 0, 1));
 				plotColor = plotRaw.color;
-				plotColor.g = newGreen;
+				plotColor.g = 1f - 4f * Mathf.Clamp(((i + 1f) - equipmentMagSize0[equipment[0]] * 0.5f) / equipmentMagSize0[equipment[0]] * 0.5f, 0, 1);
 				plotRaw.color = plotColor;
 				plotRect = (RectTransform)plots[i].GetComponent(typeof(RectTransform));
 				plotRect.SetParent(equipAccuracy);
@@ -559,7 +557,7 @@ public class Setting : MonoBehaviour {
 			// stays unchanged.
 			if (rank >= equipmentRank0[equipment[0]]) PlayerPrefs.SetInt("equipment0", equipment[0]);
 			equipIconButton0.texture = equipmentIcon0[equipment[0]];
-		} else if (equipSlot.text.ToString() == "SECONDARY") {
+		} else if (equipSlot.text == "SECONDARY") {
 			equipment[1] = Mathf.Clamp(equipment[1] + newEquip, 0, equipmentName1.Length - 1);
 			equipIcon0.gameObject.SetActive(false);
 			equipIcon1.gameObject.SetActive(true);
@@ -569,17 +567,15 @@ public class Setting : MonoBehaviour {
 			else equipName.text = equipName1.text = "<size=" + (Screen.height / 28) + "><color=#ff0000>Unlock At Rank " + (equipmentRank1[equipment[1]]).ToString() + "</color></size>";
 			equipDamage.text = equipmentDamage1[equipment[1]].ToString();
 			equipRpm.text = Mathf.RoundToInt(60f / equipmentFireRate1[equipment[1]]).ToString();
-			equipMagazine.text = equipmentMagSize1[equipment[1]] + " + 1".ToString();
+			equipMagazine.text = equipmentMagSize1[equipment[1]] + " + 1";
 			equipAccuracyText.text = "SCORE : " + Mathf.RoundToInt(((10 - (equipmentMinAccuracy1[equipment[1]] + equipmentPerAccuracy1[equipment[1]] * 0.3f * 15)) * 10)).ToString();
 			for (i = 0; i < equipmentMagSize1[equipment[1]]; i++) {
 				plotRaw = (RawImage)plots[i].GetComponent(typeof(RawImage));
-				var newRed = Mathf.Clamp(2 * ((i + 1f) / equipmentMagSize1[equipment[1]]), 0, 1);
 				Color plotColor = plotRaw.color;
-				plotColor.r = newRed;
+				plotColor.r = Mathf.Clamp(2 * ((i + 1f) / equipmentMagSize1[equipment[1]]), 0, 1);
 				plotRaw.color = plotColor;
-				var newGreen = (1f - 4f * Mathf.Clamp(((i + 1f) - (float)equipmentMagSize1[equipment[1]] * 0.5f) / (float)equipmentMagSize1[equipment[1]] * 0.5f, 0, 1));
 				plotColor = plotRaw.color;
-				plotColor.g = newGreen;
+				plotColor.g = 1f - 4f * Mathf.Clamp(((i + 1f) - equipmentMagSize1[equipment[1]] * 0.5f) / equipmentMagSize1[equipment[1]] * 0.5f, 0, 1);
 				plotRaw.color = plotColor;
 				plotRect = (RectTransform)plots[i].GetComponent(typeof(RectTransform));
 				plotRect.SetParent(equipAccuracy);
@@ -595,7 +591,7 @@ public class Setting : MonoBehaviour {
 			}
 			if (rank >= equipmentRank1[equipment[1]]) PlayerPrefs.SetInt("equipment1", equipment[1]);
 			equipIconButton1.texture = equipmentIcon1[equipment[1]];
-		} else if (equipSlot.text.ToString() == "GRENADE") {
+		} else if (equipSlot.text == "GRENADE") {
 			i = 0;
 			equipment[2] = Mathf.Clamp(equipment[2] + newEquip, 0, equipmentName2.Length - 1);
 			equipIcon0.gameObject.SetActive(false);
@@ -635,36 +631,30 @@ public class Setting : MonoBehaviour {
 			showKillMessageTime -= dt;
 			// The message eases open while its timer runs and closes after. dt * 15 makes each
 			// frame cover that share of the remaining gap.
-			float scaleY = Mathf.Lerp(killMessageRt.localScale.y, 1, dt * 15);
 			Vector3 scale = killMessageRt.localScale;
-			killMessageRt.localScale = (scale = new Vector3(scale.x, scaleY, scale.z));
+			killMessageRt.localScale = new Vector3(scale.x, Mathf.Lerp(scale.y, 1, dt * 15), scale.z);
 		} else {
-			var scaleY = Mathf.Lerp(killMessageRt.localScale.y, 0, dt * 15);
 			Vector3 scale = killMessageRt.localScale;
-			killMessageRt.localScale = (scale = new Vector3(scale.x, scaleY, scale.z));
+			killMessageRt.localScale = new Vector3(scale.x, Mathf.Lerp(scale.y, 0, dt * 15), scale.z);
 		}
 
 		if (showKillLogTime > 0) {
 			showKillLogTime -= dt;
-			var scaleY = Mathf.Lerp(killLogRt.localScale.y, 1, dt * 15);
 			Vector3 scale = killLogRt.localScale;
-			killLogRt.localScale = (scale = new Vector3(scale.x, scaleY, scale.z));
+			killLogRt.localScale = new Vector3(scale.x, Mathf.Lerp(scale.y, 1, dt * 15), scale.z);
 		} else {
-			var scaleY = Mathf.Lerp(killLogRt.localScale.y, 0, dt * 15);
 			Vector3 scale = killLogRt.localScale;
-			killLogRt.localScale = (scale = new Vector3(scale.x, scaleY, scale.z));
+			killLogRt.localScale = new Vector3(scale.x, Mathf.Lerp(scale.y, 0, dt * 15), scale.z);
 		}
 
 		// red border
 		if (vigTex.color.a > 0.2f) {
-			var newAlpha = vigTex.color.a - dt;
 			Color vigColor = vigTex.color;
-			vigColor.a = newAlpha;
+			vigColor.a -= dt;
 			vigTex.color = vigColor;
 			if (vigTex.color.a < 0.2f) {
-				var minAlpha = 0.2f;
 				vigColor = vigTex.color;
-				vigColor.a = minAlpha;
+				vigColor.a = 0.2f;
 				vigTex.color = vigColor;
 			}
 		}
@@ -676,9 +666,8 @@ public class Setting : MonoBehaviour {
 			if (fadeTex.color.a == 0 && fadeDir == -1) isFaded = true;
 			else {
 				isFaded = false;
-				var fadeAlpha = Mathf.Clamp(fadeTex.color.a + dt * fadeDir, 0, 1);
 				Color fadeColor = fadeTex.color;
-				fadeColor.a = fadeAlpha;
+				fadeColor.a = Mathf.Clamp(fadeColor.a + dt * fadeDir, 0, 1);
 				fadeTex.color = fadeColor;
 			}
 		}
@@ -688,15 +677,15 @@ public class Setting : MonoBehaviour {
 		string str = null;
 		if (hp < 0) hp = 0;
 		// Dimmed leading zeros pad the number to three digits.
-		if (hp == 0) str = str + "+<color=#ffffff30>000</color>";
-		else if (hp < 10) str = str + "+<color=#ffffff30>00</color>" + hp;
-		else if (hp < 100) str += "+<color=#ffffff30>0</color>" + hp;
-		else str = str + "+100";
+		if (hp == 0) str = "+<color=#ffffff30>000</color>";
+		else if (hp < 10) str = "+<color=#ffffff30>00</color>" + hp;
+		else if (hp < 100) str = "+<color=#ffffff30>0</color>" + hp;
+		else str = "+100";
 		hpTxt.text = str;
 		// 380 is the full bar width at 100 hp. Hp at or above 100 shows "+100".
 		float barWidth = (hp / 100f) * 380;
 		Vector2 size = hpBar.sizeDelta;
-		hpBar.sizeDelta = (size = new Vector2(barWidth, size.y));
+		hpBar.sizeDelta = new Vector2(barWidth, size.y);
 	}
 
 	public static void UpdateAmoText(int mag, float magCap, int amo) {
@@ -715,7 +704,7 @@ public class Setting : MonoBehaviour {
 		// pixels.
 		float barWidth = mag / magCap * 380;
 		Vector2 size = amoBar.sizeDelta;
-		amoBar.sizeDelta = (size = new Vector2(barWidth, size.y));
+		amoBar.sizeDelta = new Vector2(barWidth, size.y);
 	}
 
 	public static void UpdateEquipmentNameText(string name) {
@@ -796,6 +785,6 @@ public class Setting : MonoBehaviour {
 	public virtual void SetTimeScale(float scaleOfs) {
 		// Game speed is kept within 0.5..5 whatever the offset.
 		Time.timeScale = Mathf.Clamp(Time.timeScale + scaleOfs, 0.5f, 5);
-		timeScaleTxt.text = (string)Time.timeScale.ToString();
+		timeScaleTxt.text = Time.timeScale.ToString();
 	}
 }

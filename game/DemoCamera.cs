@@ -72,8 +72,7 @@ public class DemoCamera : MonoBehaviour
 
     public void AddLine(Vector3 start, Vector3 end, Vector3 rgb)
     {
-        Vector3[] temp = { start, end, rgb };
-        verts.Add(temp);
+        verts.Add(new Vector3[] { start, end, rgb });
     }
 
     private void OnPostRender()

@@ -82,10 +82,8 @@ public class EquipmentScript : MonoBehaviour
             anm = animation;
             aud = audio;
 
-            AnimationState anmSt = anm["reload"];
-            float speed = reloadAnmSpeed;
-            anm["tacticalReload"].speed = speed;
-            anmSt.speed = speed;
+            anm["tacticalReload"].speed = reloadAnmSpeed;
+            anm["reload"].speed = reloadAnmSpeed;
             if (isPlayFireAnm)
             {
                 anm["fire"].speed = anmSpeed;

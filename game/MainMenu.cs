@@ -382,7 +382,7 @@ public class MainMenu : MonoBehaviour
         {
             newLimit *= 5;
         }
-        Setting.scoreLimit = Mathf.Clamp(Setting.scoreLimit + newLimit, 1, 50); ;
+        Setting.scoreLimit = Mathf.Clamp(Setting.scoreLimit + newLimit, 1, 50);
         scoreLimitText[0].text = Setting.scoreLimit.ToString();
         scoreLimitText[1].text = Setting.scoreLimit.ToString();
     }
@@ -508,7 +508,7 @@ public class MainMenu : MonoBehaviour
         }
 
         //call blood
-        bloodFxTf = MakeObjPool(bloodFxGo, Mathf.CeilToInt(12));
+        bloodFxTf = MakeObjPool(bloodFxGo, 12);
 
         // ai cycle
         float cycleTime = 0;
@@ -814,7 +814,7 @@ public class MainMenu : MonoBehaviour
         // This waits one frame before spawning the networked player.
         yield return 0;
 
-        GameObject newPlayerObject = PhotonNetwork.Instantiate("ALY_1", Vector3.zero, Quaternion.identity, 0);
+        PhotonNetwork.Instantiate("ALY_1", Vector3.zero, Quaternion.identity, 0);
     }
 
     public void CreateOnlineRoom()
@@ -938,7 +938,7 @@ public class MainMenu : MonoBehaviour
                 int i = 0;
                 foreach (RoomInfo game in PhotonNetwork.GetRoomList())
                 {
-                    string[] gameSplit = game.name.Split("," [0]);
+                    string[] gameSplit = game.name.Split(',');
                     // A press counts only if the finger moved less than 1% of the screen height,
                     // so scroll drags do not join rooms. Full rooms ignore presses.
                     if (GUILayout.Button( gameSplit[0].Substring(0, Mathf.Clamp(gameSplit[0].Length, 0 , 24) ) + " " + game.playerCount + "/" + game.maxPlayers))

@@ -517,26 +517,24 @@ public class Setting : MonoBehaviour {
 			equipIcon1.gameObject.SetActive(false);
 			equipIcon2.gameObject.SetActive(false);
 			if (rank >= equipmentRank0[equipment[0]]) equipName.text = equipName0.text = equipmentName0[equipment[0]];
-			else equipName.text = equipName0.text = "<size=" + (Screen.height / 28) + "><color=#ff0000>Unlock At Rank " + (equipmentRank0[equipment[0]]).ToString() + "</color></size>";
+			else equipName.text = equipName0.text = "<size=" + (Screen.height / 28) + "><color=#ff0000>Unlock At Rank " + equipmentRank0[equipment[0]] + "</color></size>";
 			equipDamage.text = equipmentDamage0[equipment[0]].ToString();
 			// RPM is 60 divided by seconds per shot. For example, 0.095 gives 632.
 			equipRpm.text = Mathf.RoundToInt(60f / equipmentFireRate0[equipment[0]]).ToString();
 			equipMagazine.text = equipmentMagSize0[equipment[0]] + " + 1";
 			// Accuracy score is (10 - (min + per*0.3*15)) * 10. For the first primary, 0.55 +
 			// 0.3*4.5 = 1.9 gives 81.
-			equipAccuracyText.text = "SCORE : " + Mathf.RoundToInt(((10 - (equipmentMinAccuracy0[equipment[0]] + equipmentPerAccuracy0[equipment[0]] * 0.3f * 15)) * 10)).ToString();
+			equipAccuracyText.text = "SCORE : " + Mathf.RoundToInt((10 - (equipmentMinAccuracy0[equipment[0]] + equipmentPerAccuracy0[equipment[0]] * 0.3f * 15)) * 10);
 			for (i = 0; i < equipmentMagSize0[equipment[0]]; i++) {
-				plotRaw = (RawImage)plots[i].GetComponent(typeof(RawImage));
+				plotRaw = plots[i].GetComponent<RawImage>();
 				// Red reaches full at half the magazine. Green is (i+1 - n/2)/n*0.5 times 4,
 				// subtracted from 1. For n = 30 it starts falling after shot 15 and is 0 at shot
 				// 30, so the dots run green, then yellow, then red.
 				Color plotColor = plotRaw.color;
 				plotColor.r = Mathf.Clamp(2f * ((i + 1f) / equipmentMagSize0[equipment[0]]), 0, 1);
-				plotRaw.color = plotColor;
-				plotColor = plotRaw.color;
 				plotColor.g = 1f - 4f * Mathf.Clamp(((i + 1f) - equipmentMagSize0[equipment[0]] * 0.5f) / equipmentMagSize0[equipment[0]] * 0.5f, 0, 1);
 				plotRaw.color = plotColor;
-				plotRect = (RectTransform)plots[i].GetComponent(typeof(RectTransform));
+				plotRect = plots[i].GetComponent<RectTransform>();
 				plotRect.SetParent(equipAccuracy);
 				plotRect.localScale = Vector3.one;
 				randomValue = equipmentMinAccuracy0[equipment[0]] + equipmentPerAccuracy0[equipment[0]] * 0.3f * i;
@@ -564,20 +562,18 @@ public class Setting : MonoBehaviour {
 			equipIcon1.texture = equipmentIcon1[equipment[1]];
 			equipIcon2.gameObject.SetActive(false);
 			if (rank >= equipmentRank1[equipment[1]]) equipName.text = equipName1.text = equipmentName1[equipment[1]];
-			else equipName.text = equipName1.text = "<size=" + (Screen.height / 28) + "><color=#ff0000>Unlock At Rank " + (equipmentRank1[equipment[1]]).ToString() + "</color></size>";
+			else equipName.text = equipName1.text = "<size=" + (Screen.height / 28) + "><color=#ff0000>Unlock At Rank " + equipmentRank1[equipment[1]] + "</color></size>";
 			equipDamage.text = equipmentDamage1[equipment[1]].ToString();
 			equipRpm.text = Mathf.RoundToInt(60f / equipmentFireRate1[equipment[1]]).ToString();
 			equipMagazine.text = equipmentMagSize1[equipment[1]] + " + 1";
-			equipAccuracyText.text = "SCORE : " + Mathf.RoundToInt(((10 - (equipmentMinAccuracy1[equipment[1]] + equipmentPerAccuracy1[equipment[1]] * 0.3f * 15)) * 10)).ToString();
+			equipAccuracyText.text = "SCORE : " + Mathf.RoundToInt((10 - (equipmentMinAccuracy1[equipment[1]] + equipmentPerAccuracy1[equipment[1]] * 0.3f * 15)) * 10);
 			for (i = 0; i < equipmentMagSize1[equipment[1]]; i++) {
-				plotRaw = (RawImage)plots[i].GetComponent(typeof(RawImage));
+				plotRaw = plots[i].GetComponent<RawImage>();
 				Color plotColor = plotRaw.color;
 				plotColor.r = Mathf.Clamp(2 * ((i + 1f) / equipmentMagSize1[equipment[1]]), 0, 1);
-				plotRaw.color = plotColor;
-				plotColor = plotRaw.color;
 				plotColor.g = 1f - 4f * Mathf.Clamp(((i + 1f) - equipmentMagSize1[equipment[1]] * 0.5f) / equipmentMagSize1[equipment[1]] * 0.5f, 0, 1);
 				plotRaw.color = plotColor;
-				plotRect = (RectTransform)plots[i].GetComponent(typeof(RectTransform));
+				plotRect = plots[i].GetComponent<RectTransform>();
 				plotRect.SetParent(equipAccuracy);
 				plotRect.localScale = Vector3.one;
 				randomValue = equipmentMinAccuracy1[equipment[1]] + equipmentPerAccuracy1[equipment[1]] * 0.3f * i;
@@ -599,7 +595,7 @@ public class Setting : MonoBehaviour {
 			equipIcon2.gameObject.SetActive(true);
 			equipIcon2.texture = equipmentIcon2[equipment[2]];
 			if (rank >= equipmentRank2[equipment[2]]) equipName.text = equipName2.text = equipmentName2[equipment[2]];
-			else equipName.text = equipName2.text = "<size=" + (Screen.height / 28) + "><color=#ff0000>Unlock At Rank " + (equipmentRank2[equipment[2]]).ToString() + "</color></size>";
+			else equipName.text = equipName2.text = "<size=" + (Screen.height / 28) + "><color=#ff0000>Unlock At Rank " + equipmentRank2[equipment[2]] + "</color></size>";
 			equipDamage.text = equipmentDamage2[equipment[2]].ToString();
 			equipRpm.text = "- - -";
 			equipMagazine.text = equipmentMagSize2[equipment[2]].ToString();

@@ -161,11 +161,6 @@ namespace UnityEngine
         {
             return go.GetComponent<T>();
         }
-
-        public Component GetComponent(Type type)
-        {
-            return go.GetComponent(type);
-        }
     }
 
     public class Behaviour : Component
